@@ -1,0 +1,14 @@
+using Xamarin.Forms.Xaml;
+
+namespace dalvetra
+{
+    [XamlFilePath("Themes/HazeTheme.xaml")]
+    public partial class HazeTheme : Xamarin.Forms.ResourceDictionary
+    {
+        public HazeTheme()
+        {
+            // Without this call the dictionary stays empty and no theme key resolves.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using UXDivers.Grial;
+
+namespace dalvetra
+{
+    [XamlFilePath ("Themes/LightTheme.xaml") ]
+    public partial class LightTheme : ResourceDictionary
+    {
+        public LightTheme ()
+        {
+            // Loads the XAML entries; StaticResource references there need keys declared earlier.
+            InitializeComponent();
+        }
+    }
+}
