@@ -166,7 +166,7 @@ namespace dalvetra.Repository
                             // without waiting for them and their outcome does not affect the
                             // returned response.
                             _ = imageRepository.DeleteImageAsync(storedProduct.Image.Id.ToString(), cancellationToken);
-                            _ = imageRepository.DeleteImageAsync(storedProduct.ThumbnailImage.Id.ToString(), cancellationToken);
+                            _ = imageRepository.DeleteImageAsync(storedProduct.ThumbnailId.ToString(), cancellationToken);
                         }
                     }
                 }

@@ -66,6 +66,7 @@ namespace dalvetra.Repository
                     averageScore = averageScoreRange[0];
                     user.Score = averageScore.Average;
                     user.RatingsCount = averageScore.Count;
+                    await usersRepository.UpdateUserAsync(user, cancellationToken);
                 }
 
 

@@ -221,7 +221,7 @@ namespace dalvetra.Repository
 
         public async Task<UserResponse> UpdateUserAsync(User user, CancellationToken cancellationToken = default(CancellationToken))
         {
-            User storedUser = await GetUserAsync(user.Email, cancellationToken);
+            User storedUser = await GetUserByIdAsync(user.Id.ToString(), cancellationToken);
 
             if (storedUser == null)
             {
@@ -267,7 +267,8 @@ namespace dalvetra.Repository
                 { "thumbnailId", user.ThumbnailId },
                 { "role", user.Role },
                 { "score", user.Score },
-                { "ratingsCount", user.RatingsCount }
+                { "ratingsCount", user.RatingsCount },
+                { "location", user.Location?.ToBsonDocument() }
             };
 
             var updateDocument = new BsonDocument("$set", new BsonDocument(updateProperties));
