@@ -32,6 +32,8 @@ namespace dalvetra
         public App()
         {
             InitializeComponent();
+            // Every Grial checkbox takes its look from CreateCheckbox.
+            Resources.Add(new Style(typeof(UXDivers.Grial.Checkbox)) { Setters = { new Setter { Property = TemplatedView.ControlTemplateProperty, Value = new ControlTemplate(CreateCheckbox) } } });
             Resources["DefaultStringResources"] = new AppResources();
             InitializeServices();
             // This runs after InitializeServices because resolving the page model builds it

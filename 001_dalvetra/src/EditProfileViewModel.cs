@@ -10,8 +10,6 @@ using Plugin.Media.Abstractions;
 using dalvetra.Helpers;
 using dalvetra.Models;
 using dalvetra.Repository;
-using dalvetra.Repositories.Responses;
-using dalvetra.Repositories.Responses.ResponseModels;
 using dalvetra.Repository.Responses;
 using dalvetra.Responses;
 using dalvetra.ViewModels;

@@ -2,7 +2,6 @@ using Xamarin.Forms.Xaml;
 
 namespace dalvetra
 {
-    [XamlFilePath("Themes/HazeTheme.xaml")]
     public partial class HazeTheme : Xamarin.Forms.ResourceDictionary
     {
         public HazeTheme()

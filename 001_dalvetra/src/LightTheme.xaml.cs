@@ -4,7 +4,6 @@ using UXDivers.Grial;
 
 namespace dalvetra
 {
-    [XamlFilePath ("Themes/LightTheme.xaml") ]
     public partial class LightTheme : ResourceDictionary
     {
         public LightTheme ()

@@ -6,9 +6,9 @@ using dalvetra.Repository;
 using System.Windows.Input;
 using Xamarin.Forms;
 using System.Net.Http;
-using Xamarin.Auth;
 using System.Threading.Tasks;
 using dalvetra.Responses;
+using dalvetra.Repository.Responses;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AppCenter.Analytics;
 

@@ -12,12 +12,8 @@ using FreshMvvm;
 using UXDivers.Grial;
 using dalvetra.ViewModels;
 using dalvetra.Repository;
-using dalvetra.Repository.Users;
-using dalvetra.Repositories.Users;
-using dalvetra.Repositories.Products;
 
 using dalvetra.Models;
-using dalvetra.Services;
 using Microsoft.Extensions.Configuration;
 
 namespace dalvetra
@@ -601,7 +597,7 @@ namespace dalvetra
             try
             {
                 App.ShowLoading();
-                Review review = new Review(currentUser: App.CurrentUser);
+                Review review = new Review(owner: App.CurrentUser);
                 review.Like = true;
                 var reviewsResponse = await reviewsRepository.AddReviewAsync(review);
                 if (reviewsResponse.Success)

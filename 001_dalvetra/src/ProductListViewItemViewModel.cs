@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using Xamarin.Forms;
 using dalvetra.Models;
-using dalvetra.Models.Equipment;
 using Acr.UserDialogs;
 using dalvetra.Repository;
-using dalvetra.Repositories.Users;
 using Microsoft.Extensions.Configuration;
 
 namespace dalvetra

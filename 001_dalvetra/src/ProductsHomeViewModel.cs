@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using FreshMvvm;
 using UXDivers.Grial;
-using Syncfusion.SfAutoComplete.XForms;
 using Newtonsoft.Json;
 
 using MongoDB.Bson;
@@ -14,19 +13,10 @@ using dalvetra;
 using dalvetra.ViewModels;
 using dalvetra.ViewModels.Products;
 using dalvetra.Models;
-using dalvetra.Models.Equipment;
 using dalvetra.Repository;
-using dalvetra.Repository.Clients;
-using dalvetra.Repository.Orders;
 using dalvetra.Repository.Responses;
-using dalvetra.Repository.Users;
 
 using System.Net.Http.Headers;
-using dalvetra.Repositories.Users;
-using dalvetra.Services;
-using dalvetra.Services.Images;
-using dalvetra.Repositories.Orders;
-using dalvetra.Repositories.Products;
 using Microsoft.Extensions.Configuration;
 
 namespace dalvetra

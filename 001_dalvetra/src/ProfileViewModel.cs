@@ -8,7 +8,6 @@ using Microsoft.Extensions.Configuration;
 using MongoDB.Bson;
 using dalvetra.Models;
 using dalvetra.Repository;
-using dalvetra.Requests;
 using dalvetra.Responses;
 using dalvetra.ViewModels;
 using Xamarin.Forms;
@@ -405,7 +404,7 @@ namespace dalvetra
 
                 IsRatingVisible = false;
 
-                Rating ratingForUser = new Rating(App.CurrentUser, User);
+                Models.Rating ratingForUser = new Models.Rating(App.CurrentUser, User);
                 ratingForUser.Score = RatingSelection;
 
                 DalveTraResponse response = await ratingsRepository.AddRatingAsync(ratingForUser, User);

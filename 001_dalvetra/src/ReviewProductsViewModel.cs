@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using FreshMvvm;
 using UXDivers.Grial;
-using Syncfusion.SfAutoComplete.XForms;
 using Newtonsoft.Json;
 
 using MongoDB.Bson;
@@ -16,16 +15,11 @@ using dalvetra;
 using dalvetra.ViewModels;
 using dalvetra.ViewModels.Products;
 using dalvetra.Models;
-using dalvetra.Models.Equipment;
 using dalvetra.Repository;
-using dalvetra.Repository.Clients;
-using dalvetra.Repository.Orders;
 using dalvetra.Repository.Responses;
-using dalvetra.Repository.Users;
 
 using System.Net.Http.Headers;
 using Acr.UserDialogs;
-using dalvetra.Repositories.Products;
 using Microsoft.Extensions.Configuration;
 
 namespace dalvetra
@@ -102,10 +96,10 @@ namespace dalvetra
             var isAdmin = App.CurrentUser.Role == "administrator";
 
             ProductCollectionResponse response = await productsRepository.SearchProductsForReviewAsync(
-                searchText: SearchText,
+                search: SearchText,
                 page: Page,
                 pageSize: PageSize,
-                admin: isAdmin,
+                isAdminUser: isAdmin,
                 cancellationToken: cancellationToken);
 
             IList<dalvetra.Models.Product> list = response.Products;

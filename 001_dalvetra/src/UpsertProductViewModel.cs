@@ -730,9 +730,9 @@ namespace dalvetra
             App.ShowLoading();
             try
             {
-                // A null or empty id means a new product and is stored as "". A non-string
-                // parameter throws and shows the alert, leaving ProductId unset.
-                var id = (string)initData;
+                // A null or empty id means a new product and is stored as "", as is the true that
+                // the New commands pass.
+                var id = initData as string;
                 this.ProductId = string.IsNullOrEmpty(id) ? "" : id;
             }
             catch(Exception ex)

@@ -15,9 +15,9 @@ namespace dalvetra.Tests.Data
             var bo = await SignUpAsync("bo@example.com");
             var cy = await SignUpAsync("cy@example.com");
 
-            Assert.True((await Ratings.AddRatingAsync(new Rating(bo, Member) { Score = 5 }, Member)).Success);
+            Assert.True((await Ratings.AddRatingAsync(new Models.Rating(bo, Member) { Score = 5 }, Member)).Success);
             var ratee = await Users.GetUserByIdAsync(Member.Id.ToString());
-            Assert.True((await Ratings.AddRatingAsync(new Rating(cy, ratee) { Score = 2 }, ratee)).Success);
+            Assert.True((await Ratings.AddRatingAsync(new Models.Rating(cy, ratee) { Score = 2 }, ratee)).Success);
 
             var stored = await Users.GetUserByIdAsync(Member.Id.ToString());
             Assert.Equal(3.5, stored.Score);
@@ -29,7 +29,7 @@ namespace dalvetra.Tests.Data
         {
             var bo = await SignUpAsync("bo@example.com");
             var cy = await SignUpAsync("cy@example.com");
-            await Ratings.AddRatingAsync(new Rating(bo, Member) { Score = 4 }, Member);
+            await Ratings.AddRatingAsync(new Models.Rating(bo, Member) { Score = 4 }, Member);
 
             Assert.True(await Ratings.GetUserRatingExists(bo.Id.ToString(), Member.Id.ToString()));
             Assert.False(await Ratings.GetUserRatingExists(cy.Id.ToString(), Member.Id.ToString()));

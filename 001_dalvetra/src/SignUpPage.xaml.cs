@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace dalvetra
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class SignUpPage : ContentPage
+	{
+		public SignUpPage()
+		{
+			InitializeComponent();
+		}
+	}
+}

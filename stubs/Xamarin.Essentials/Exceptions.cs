@@ -1,0 +1,25 @@
+// Stand-in for the exceptions of Xamarin.Essentials (package Xamarin.Essentials) that the app
+// catches around the device calls.
+using System;
+
+namespace Xamarin.Essentials
+{
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException() { }
+
+        public FeatureNotSupportedException(string message) : base(message) { }
+    }
+
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException() { }
+
+        public FeatureNotEnabledException(string message) : base(message) { }
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message) { }
+    }
+}
