@@ -147,8 +147,11 @@ namespace Realms.Sync
             }
 
             /// <summary>
-            /// Runs the app's reset function: the request is recorded in the account and said on
-            /// the console (the password itself is not changed here).
+            /// Runs the app's reset function. As the server's function does, an argument that is the
+            /// password hash stored in that e-mail's users document proves that the caller holds the
+            /// member's own record, and the password is reset at once; otherwise the request is
+            /// recorded in the account and said on the console (a reset e-mail), and the password
+            /// is not changed.
             /// </summary>
             public async Task CallResetPasswordFunctionAsync(string email, string password, params object[] functionArgs)
             {
@@ -159,6 +162,15 @@ namespace Realms.Sync
                     if (account == null)
                     {
                         throw new AppException("user not found", HttpStatusCode.NotFound);
+                    }
+
+                    if (Directory.GetDirectories(app.Store.Root).Any(database => app.Store.Load(app.Store.CollectionFile(Path.GetFileName(database), "users"))
+                        .Any(user => user.GetValue("email", BsonNull.Value) == email && functionArgs.Any(arg => arg is string hash && user.GetValue("password", BsonNull.Value) == hash))))
+                    {
+                        account["salt"] = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
+                        account["passwordHash"] = Hash(password, account["salt"].AsString);
+                        app.Store.Save(app.AuthFile, accounts);
+                        return;
                     }
 
                     if (!account.TryGetValue("passwordResetRequests", out var requests) || !requests.IsBsonArray)

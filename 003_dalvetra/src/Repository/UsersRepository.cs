@@ -230,6 +230,7 @@ namespace dalvetra.Repository
 
             if (user.Password != storedUser.Password && !PasswordHashOMatic.Verify(user.Password, storedUser.Password))
             {
+                await this.realmApp.EmailPasswordAuth.CallResetPasswordFunctionAsync(storedUser.Email, user.Password, storedUser.Password);
                 user.Password = PasswordHashOMatic.Hash(user.Password);
             }
 
