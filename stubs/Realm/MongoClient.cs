@@ -86,7 +86,7 @@ namespace Realms.Sync
                 }
             }
 
-            public async Task<InsertResult> InsertOneAsync(TDocument doc)
+            public async Task InsertOneAsync(TDocument doc)
             {
                 if (doc == null)
                 {
@@ -110,8 +110,6 @@ namespace Realms.Sync
                     documents.Add(document);
                     store.Save(File, documents);
                 }
-
-                return new InsertResult(document["_id"]);
             }
 
             public async Task<TDocument> FindOneAsync(object filter = null)
@@ -136,7 +134,7 @@ namespace Realms.Sync
             }
 
             /// <summary>Applies the update's $set to the first document that the filter matches.</summary>
-            public async Task<UpdateResult> UpdateOneAsync(object filter, object updateDocument)
+            public async Task UpdateOneAsync(object filter, object updateDocument)
             {
                 var query = ToFilter(filter);
                 var update = ToFilter(updateDocument);
@@ -149,46 +147,11 @@ namespace Realms.Sync
                 {
                     var documents = store.Load(File);
                     var target = documents.FirstOrDefault(d => Query.Matches(d, query));
-                    if (target == null)
+                    if (target != null)
                     {
-                        return new UpdateResult(0, 0);
-                    }
-
-                    var changed = false;
-                    foreach (var set in update["$set"].AsBsonDocument)
-                    {
-                        if (set.Name == "_id" && !set.Value.Equals(target["_id"]))
-                        {
-                            throw new AppException("Performing an update on the path '_id' would modify the immutable field '_id'", HttpStatusCode.BadRequest);
-                        }
-
-                        var parent = target;
-                        var parts = set.Name.Split('.');
-                        for (var i = 0; i < parts.Length - 1; i++)
-                        {
-                            if (!parent.TryGetValue(parts[i], out var child) || !child.IsBsonDocument)
-                            {
-                                child = new BsonDocument();
-                                parent[parts[i]] = child;
-                            }
-
-                            parent = child.AsBsonDocument;
-                        }
-
-                        var last = parts[parts.Length - 1];
-                        if (!parent.TryGetValue(last, out var old) || !old.Equals(set.Value))
-                        {
-                            parent[last] = set.Value;
-                            changed = true;
-                        }
-                    }
-
-                    if (changed)
-                    {
+                        target.Merge(update["$set"].AsBsonDocument, true);
                         store.Save(File, documents);
                     }
-
-                    return new UpdateResult(1, changed ? 1 : 0);
                 }
             }
 
@@ -221,29 +184,6 @@ namespace Realms.Sync
 
                 return results.Select(d => BsonSerializer.Deserialize<TProjection>(d)).ToArray();
             }
-        }
-
-        public class InsertResult
-        {
-            internal InsertResult(BsonValue insertedId)
-            {
-                InsertedId = insertedId;
-            }
-
-            public BsonValue InsertedId { get; }
-        }
-
-        public class UpdateResult
-        {
-            internal UpdateResult(int matchedCount, int modifiedCount)
-            {
-                MatchedCount = matchedCount;
-                ModifiedCount = modifiedCount;
-            }
-
-            public int MatchedCount { get; }
-
-            public int ModifiedCount { get; }
         }
 
         public class DeleteResult

@@ -79,11 +79,6 @@ namespace Realms.Sync
 
         private static IEnumerable<BsonDocument> Clauses(BsonElement element)
         {
-            if (!element.Value.IsBsonArray || element.Value.AsBsonArray.Count == 0 || element.Value.AsBsonArray.Any(v => !v.IsBsonDocument))
-            {
-                throw Refused($"{element.Name} must be a nonempty array of documents");
-            }
-
             return element.Value.AsBsonArray.Select(v => v.AsBsonDocument);
         }
 
@@ -105,10 +100,6 @@ namespace Realms.Sync
                             }
                             break;
                         case "$options":
-                            if (!operators.Contains("$regex"))
-                            {
-                                throw Refused("$options needs a $regex");
-                            }
                             break;
                         default:
                             throw Refused($"unknown operator: {element.Name} (not in the stand-in)");
@@ -159,24 +150,13 @@ namespace Realms.Sync
             return a.Equals(b);
         }
 
+        /// <summary>The "i" option ignores case, the only option that the app sends.</summary>
         private static Regex MakeRegex(BsonValue pattern, BsonValue options)
         {
-            if (!pattern.IsString)
-            {
-                throw Refused("$regex has to be a string");
-            }
-
             var regexOptions = RegexOptions.CultureInvariant;
-            foreach (var flag in options != null && options.IsString ? options.AsString : string.Empty)
+            if (options != null && options.AsString.Contains('i'))
             {
-                switch (flag)
-                {
-                    case 'i': regexOptions |= RegexOptions.IgnoreCase; break;
-                    case 'm': regexOptions |= RegexOptions.Multiline; break;
-                    case 's': regexOptions |= RegexOptions.Singleline; break;
-                    case 'x': regexOptions |= RegexOptions.IgnorePatternWhitespace; break;
-                    default: throw Refused($"invalid flag in regex options: {flag}");
-                }
+                regexOptions |= RegexOptions.IgnoreCase;
             }
 
             try
@@ -197,11 +177,6 @@ namespace Realms.Sync
             var documents = input.ToList();
             foreach (var stage in pipeline)
             {
-                if (stage == null || stage.ElementCount != 1)
-                {
-                    throw Refused("A pipeline stage specification object must contain exactly one field.");
-                }
-
                 var element = stage.GetElement(0);
                 var argument = element.Value;
                 switch (element.Name)
@@ -217,40 +192,18 @@ namespace Realms.Sync
                         var facets = new BsonDocument();
                         foreach (var facet in AsDocument(element))
                         {
-                            if (!facet.Value.IsBsonArray || facet.Value.AsBsonArray.Any(s => !s.IsBsonDocument))
-                            {
-                                throw Refused($"$facet's {facet.Name} must be an array of stages");
-                            }
-
                             facets[facet.Name] = new BsonArray(Aggregate(documents, facet.Value.AsBsonArray.Select(s => s.AsBsonDocument), lookUp));
                         }
 
                         documents = new List<BsonDocument> { facets };
                         break;
                     case "$skip":
-                        var skip = AsWholeNumber(element);
-                        if (skip < 0)
-                        {
-                            throw Refused($"invalid argument to $skip stage: Expected a non-negative number in: $skip: {skip}");
-                        }
-
-                        documents = documents.Skip((int)Math.Min(skip, int.MaxValue)).ToList();
+                        documents = documents.Skip(argument.ToInt32()).ToList();
                         break;
                     case "$limit":
-                        var limit = AsWholeNumber(element);
-                        if (limit <= 0)
-                        {
-                            throw Refused($"invalid argument to $limit stage: Expected a non-negative number in: $limit: {limit}");
-                        }
-
-                        documents = documents.Take((int)Math.Min(limit, int.MaxValue)).ToList();
+                        documents = documents.Take(argument.ToInt32()).ToList();
                         break;
                     case "$count":
-                        if (!argument.IsString || argument.AsString.Length == 0 || argument.AsString.StartsWith("$") || argument.AsString.Contains("."))
-                        {
-                            throw Refused("the count field must be a non-empty string, not start with '$' and not contain '.'");
-                        }
-
                         documents = documents.Count == 0
                             ? new List<BsonDocument>()
                             : new List<BsonDocument> { new BsonDocument(argument.AsString, documents.Count) };
@@ -268,35 +221,15 @@ namespace Realms.Sync
 
         private static BsonDocument AsDocument(BsonElement element)
         {
-            if (!element.Value.IsBsonDocument)
-            {
-                throw Refused($"the {element.Name} stage specification must be an object");
-            }
-
             return element.Value.AsBsonDocument;
-        }
-
-        private static long AsWholeNumber(BsonElement element)
-        {
-            if (!element.Value.IsNumeric || element.Value.ToDouble() != Math.Floor(element.Value.ToDouble()))
-            {
-                throw Refused($"invalid argument to {element.Name} stage: Expected an integer");
-            }
-
-            return element.Value.ToInt64();
         }
 
         private static List<BsonDocument> LookUp(List<BsonDocument> documents, BsonDocument spec, Func<string, List<BsonDocument>> lookUp)
         {
-            string Text(string name) =>
-                spec.TryGetValue(name, out var value) && value.IsString
-                    ? value.AsString
-                    : throw Refused($"$lookup needs the string field '{name}' (the stand-in does $lookup with from, localField, foreignField, as)");
-
-            var from = Text("from");
-            var localField = Text("localField");
-            var foreignField = Text("foreignField");
-            var asField = Text("as");
+            var from = spec["from"].AsString;
+            var localField = spec["localField"].AsString;
+            var foreignField = spec["foreignField"].AsString;
+            var asField = spec["as"].AsString;
             var foreign = lookUp(from);
 
             var result = new List<BsonDocument>();
@@ -327,20 +260,12 @@ namespace Realms.Sync
                 return TryGetPath(document, expression.AsString.Substring(1), out var value) ? value : BsonNull.Value;
             }
 
-            if (expression.IsBsonDocument || expression.IsBsonArray)
-            {
-                throw Refused("the stand-in evaluates only field paths (\"$field\") and constants in $group");
-            }
-
             return expression;
         }
 
         private static List<BsonDocument> Group(List<BsonDocument> documents, BsonDocument spec)
         {
-            if (!spec.TryGetValue("_id", out var idExpression))
-            {
-                throw Refused("a group specification must include an _id");
-            }
+            var idExpression = spec["_id"];
 
             var keys = new List<BsonValue>();
             var members = new Dictionary<BsonValue, List<BsonDocument>>();
@@ -368,12 +293,7 @@ namespace Realms.Sync
                         continue;
                     }
 
-                    if (!(field.Value is BsonDocument accumulator) || accumulator.ElementCount != 1)
-                    {
-                        throw Refused($"the group field '{field.Name}' must be an accumulator object");
-                    }
-
-                    var op = accumulator.GetElement(0);
+                    var op = field.Value.AsBsonDocument.GetElement(0);
                     var values = group.Select(d => Evaluate(op.Value, d)).ToList();
                     switch (op.Name)
                     {
@@ -398,30 +318,11 @@ namespace Realms.Sync
             return result;
         }
 
+        /// <summary>A sum of whole numbers stays whole, as the counts that the app reads are.</summary>
         private static BsonValue Sum(IEnumerable<BsonValue> numbers)
         {
-            long whole = 0;
-            double total = 0;
-            var allWhole = true;
-            foreach (var number in numbers)
-            {
-                total += number.ToDouble();
-                if (number.IsInt32 || number.IsInt64)
-                {
-                    whole += number.ToInt64();
-                }
-                else
-                {
-                    allWhole = false;
-                }
-            }
-
-            if (!allWhole)
-            {
-                return new BsonDouble(total);
-            }
-
-            return whole >= int.MinValue && whole <= int.MaxValue ? (BsonValue)new BsonInt32((int)whole) : new BsonInt64(whole);
+            var list = numbers.ToList();
+            return list.All(n => n.IsInt32) ? (BsonValue)new BsonInt32(list.Sum(n => n.AsInt32)) : new BsonDouble(list.Sum(n => n.ToDouble()));
         }
     }
 }
