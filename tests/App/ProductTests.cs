@@ -48,6 +48,16 @@ namespace dalvetra.Tests.App
             s.Do("tap \"Save\"");
         }
 
+        /// <summary>A new data folder where Ana has added the product Oats.</summary>
+        private static string AnaAddsOats()
+        {
+            using (var s = new AppSession().Start().SignUp("Ana", "ana@example.com"))
+            {
+                Add(s, "Acme", "Oats");
+                return s.RealmDataDir;
+            }
+        }
+
         private static BsonArray Docs(string dir, string collection)
         {
             var file = Path.Combine(dir, "dalvetra", collection + ".json");
@@ -150,12 +160,7 @@ namespace dalvetra.Tests.App
         [Fact]
         public void Edit_ByTheCreator_SavesTheFieldsClearsTheReviewersAndStoresAVersion()
         {
-            string dir;
-            using (var s = new AppSession().Start().SignUp("Ana", "ana@example.com"))
-            {
-                dir = s.RealmDataDir;
-                Add(s, "Acme", "Oats");
-            }
+            string dir = AnaAddsOats();
             using (var s = new AppSession(dir).Start().SignUp("Ben", "ben@example.com"))
             {
                 s.Do("tap \"Oats\"");
@@ -196,12 +201,7 @@ namespace dalvetra.Tests.App
         [Fact]
         public void Confirm_ByAnotherMember_AddsTheReviewer_OnlyOnce()
         {
-            string dir;
-            using (var s = new AppSession().Start().SignUp("Ana", "ana@example.com"))
-            {
-                dir = s.RealmDataDir;
-                Add(s, "Acme", "Oats");
-            }
+            string dir = AnaAddsOats();
             using (var s = new AppSession(dir).Start().SignUp("Ben", "ben@example.com"))
             {
                 s.Do("tap \"Oats\"");
@@ -264,12 +264,7 @@ namespace dalvetra.Tests.App
         [Fact]
         public void MyProductsTab_ListsOnlyOnesOwn_WithSearchAndNew()
         {
-            string dir;
-            using (var s = new AppSession().Start().SignUp("Ana", "ana@example.com"))
-            {
-                dir = s.RealmDataDir;
-                Add(s, "Acme", "Oats");
-            }
+            string dir = AnaAddsOats();
             using (var s = new AppSession(dir).Start().SignUp("Ben", "ben@example.com"))
             {
                 s.Do("tab \"My Products\"");
