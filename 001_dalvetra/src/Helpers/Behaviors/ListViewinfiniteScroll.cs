@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -50,26 +49,8 @@ namespace dalvetra.Helpers.Behaviors
         private void OnItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             var items = AssociatedObject?.ItemsSource as IList;
-            object last;
-            if (items != null)
-            {
-                if (items.Count == 0)
-                {
-                    return;
-                }
-                last = items[items.Count - 1];
-            }
-            else
-            {
-                var source = AssociatedObject?.ItemsSource;
-                if (source == null)
-                {
-                    return;
-                }
-                last = source.Cast<object>().LastOrDefault();
-            }
-
-            if (e.Item != null && Equals(e.Item, last) && LoadMoreCommand != null && LoadMoreCommand.CanExecute(null))
+            if (items != null && items.Count > 0 && Equals(e.Item, items[items.Count - 1]) &&
+                LoadMoreCommand != null && LoadMoreCommand.CanExecute(null))
             {
                 LoadMoreCommand.Execute(null);
             }
