@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
 using dalvetra.Helpers;
 using Xunit;
 
@@ -14,6 +17,18 @@ namespace dalvetra.Tests.Data
             Assert.True(PasswordHashOMatic.Verify("Secret12", hash));
             Assert.False(PasswordHashOMatic.Verify("secret12", hash));
             Assert.NotEqual(hash, PasswordHashOMatic.Hash("Secret12"));
+        }
+
+        [Fact]
+        public void PasswordHash_IsPbkdf2Sha256With600kIterations_AndEarlierSha1HashesStillVerify()
+        {
+            var all = Convert.FromBase64String(PasswordHashOMatic.Hash("Secret12"));
+            var salt = all.Take(16).ToArray();
+
+            Assert.Equal(Rfc2898DeriveBytes.Pbkdf2("Secret12", salt, 600000, HashAlgorithmName.SHA256, 32), all.Skip(16));
+            var earlier = Convert.ToBase64String(salt.Concat(Rfc2898DeriveBytes.Pbkdf2("Secret12", salt, 1000, HashAlgorithmName.SHA1, 20)).ToArray());
+            Assert.True(PasswordHashOMatic.Verify("Secret12", earlier));
+            Assert.False(PasswordHashOMatic.Verify("secret12", earlier));
         }
 
         [Theory]
