@@ -67,6 +67,21 @@ namespace dalvetra.Tests.Data
         }
 
         [Fact]
+        public async Task UpdateProduct_WithANewPhoto_StoresItAndDeletesTheOldImageAndThumbnail()
+        {
+            var product = await AddProductAsync("Oat milk");
+            var edited = await Products.GetProductAsync(product.Id.ToString());
+            edited.Image = new Image(Member, product.Id.ToString()) { ImageData = new byte[] { 5 } };
+            edited.ThumbnailImage = new Image(Member, product.Id.ToString()) { ImageData = new byte[] { 6 } };
+
+            Assert.True((await Products.UpdateProductAsync(edited)).Success);
+
+            Assert.Equal(new byte[] { 5 }, (await Products.GetProductAsync(product.Id.ToString())).Image.ImageData);
+            Assert.False(await Images.GetImageExists(product.ImageId.ToString()));
+            Assert.False(await Images.GetImageExists(product.ThumbnailId.ToString()));
+        }
+
+        [Fact]
         public async Task AddProductVersion_StoresTheVersion()
         {
             var product = await AddProductAsync("Oat milk", brand: "Oaty");

@@ -52,6 +52,7 @@ namespace dalvetra.Tests.Data
             Member.DisplayName = "Ana B";
             Member.Bio = "Cooks.";
             Member.Location = new Location { Latitude = 52.5, Longitude = 13.4 };
+            Member.Password = Password; // the current password, typed again
 
             Assert.True((await Users.UpdateUserAsync(Member)).Success);
 

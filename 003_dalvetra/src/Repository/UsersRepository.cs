@@ -195,11 +195,11 @@ namespace dalvetra.Repository
 
                 if (newUser != null && this.configuration != null)
                 {
-                    var httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     var url = new StringBuilder(this.configuration["AppUrl"]);
                     url.Append(string.Format(this.configuration["ConfirmationEmailPath"], newUser.Id.ToString()));
 
-                    var confirmationEmailResponse = await httpClient.GetAsync(url.ToString());
+                    using var confirmationEmailResponse = await httpClient.GetAsync(url.ToString());
                 }
 
                 return new UserResponse(newUser);
@@ -233,6 +233,11 @@ namespace dalvetra.Repository
                 await this.realmApp.EmailPasswordAuth.CallResetPasswordFunctionAsync(storedUser.Email, user.Password, storedUser.Password);
                 user.Password = PasswordHashOMatic.Hash(user.Password);
             }
+            else
+            {
+                // The stored hash stays when the current password is typed again.
+                user.Password = storedUser.Password;
+            }
 
             if (this.configuration != null && user.Image != null && user.Image.ImageData != null && user.Image.ImageData.Length > 0)
             {
@@ -244,13 +249,13 @@ namespace dalvetra.Repository
                     var thumbnailImageResponse = await imageRepository.AddImageAsync(user.ThumbnailImage, cancellationToken);
                     user.ThumbnailId = thumbnailImageResponse.Image.Id;
 
-                    if (!string.IsNullOrEmpty(storedUser.ImageId.ToString()))
+                    if (storedUser.ImageId != ObjectId.Empty)
                     {
-                        imageRepository.DeleteImageAsync(storedUser.ImageId.ToString(), cancellationToken);
+                        await imageRepository.DeleteImageAsync(storedUser.ImageId.ToString(), cancellationToken);
 
-                        if (!string.IsNullOrEmpty(storedUser.ThumbnailId.ToString()))
+                        if (storedUser.ThumbnailId != ObjectId.Empty)
                         {
-                            imageRepository.DeleteImageAsync(storedUser.ThumbnailId.ToString(), cancellationToken);
+                            await imageRepository.DeleteImageAsync(storedUser.ThumbnailId.ToString(), cancellationToken);
                         }
                     }
                 }
@@ -306,7 +311,10 @@ namespace dalvetra.Repository
 
         public async Task<UserResponse> LogoutUserAsync()
         {
-            await this.realmApp.CurrentUser.LogOutAsync();
+            if (this.realmApp.CurrentUser != null)
+            {
+                await this.realmApp.CurrentUser.LogOutAsync();
+            }
 
             return new UserResponse(true, "User logged out.");
         }

@@ -13,6 +13,7 @@ namespace dalvetra.Repository.Responses
 
         public ProductBrandCollectionResponse(Collection<Brand> brands)
         {
+            this.Success = true;
             this.Brands = brands;
         }
 

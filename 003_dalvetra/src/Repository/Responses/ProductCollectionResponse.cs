@@ -13,6 +13,7 @@ namespace dalvetra.Repository.Responses
 
         public ProductCollectionResponse(Collection<Product> products)
         {
+            this.Success = true;
             this.Products = products;
         }
 

@@ -13,6 +13,7 @@ namespace dalvetra.Repository.Responses
 
         public ProductVersionCollectionResponse(Collection<ProductVersion> productVersions)
         {
+            this.Success = true;
             this.ProductVersions = productVersions;
         }
 
