@@ -68,7 +68,7 @@ namespace dalvetra
             var assembly = GetType().GetTypeInfo().Assembly;
             // The name is the default namespace plus the file name, so renaming or moving
             // appsettings.json, or changing the namespace, breaks the lookup here.
-            Stream stream = assembly.GetManifestResourceStream("dalvetra.appsettings.json");
+            using Stream stream = assembly.GetManifestResourceStream("dalvetra.appsettings.json");
 
             var configurationRoot = new ConfigurationBuilder()
                                         .AddJsonStream(stream).Build();

@@ -315,7 +315,8 @@ namespace dalvetra
         }
 
         /// <summary>
-        /// Picker and load errors go only to the console, and no alert is shown.
+        /// Picker and load errors go to the console and to an alert; a cancelled pick changes
+        /// nothing.
         /// </summary>
         protected async Task ChoosePhotoAsync()
         {
@@ -324,11 +325,12 @@ namespace dalvetra
                 var photo = await MediaPicker.PickPhotoAsync();
 
                 await LoadPhotoAsync(photo);
-                Console.WriteLine($"CapturePhotoAsync COMPLETED: {photo.FullPath}");
+                Console.WriteLine($"CapturePhotoAsync COMPLETED: {photo?.FullPath}");
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"CapturePhotoAsync THREW: {ex.Message}");
+                App.ShowErrorAlert($"Could not load the photo - {ex.Message}");
             }
         }
 
@@ -352,7 +354,7 @@ namespace dalvetra
             {
                 // The whole file is held in memory. The int cast assumes the file is under 2 GB.
                 var fileData = new byte[stream.Length];
-                await stream.ReadAsync(fileData, 0, (int)stream.Length);
+                await stream.ReadExactlyAsync(fileData, 0, (int)stream.Length);
                 ImageData = fileData;
             }
         }
@@ -430,7 +432,7 @@ namespace dalvetra
                 // The thumbnail is made from the compressed bytes, not the original ones, at 100
                 // by 100.
                 var thumbnailImageData = mediaService.ResizeImage(compressedImageData, 100, 100);
-                User.ThumbnailImage = new dalvetra.Models.Image(App.CurrentUser, User.Id.ToString());
+                User.ThumbnailImage = new dalvetra.Models.Image(User, User.Id.ToString());
                 User.ThumbnailImage.ImageData = thumbnailImageData;
             }
         }

@@ -589,8 +589,8 @@ namespace dalvetra
 
         /// <summary>
         /// Saves a positive review, then adds the current user to the product's reviewers and saves
-        /// the product. If the product save fails, both lists keep the added user and CanReview is
-        /// left unchanged.
+        /// the product. If the product save fails, the user is taken out of both lists again, an
+        /// alert is shown and CanReview is left unchanged.
         /// </summary>
         async Task ReviewProduct()
         {
@@ -614,11 +614,15 @@ namespace dalvetra
                         CanReview = false;
                         SetHasEnoughReviews();
                     }
+                    else
+                    {
+                        Product.Reviewers.Remove(App.CurrentUser);
+                        Reviewers.Remove(App.CurrentUser);
+                        App.ShowErrorAlert("Failed to verify product. Please try again later.");
+                    }
                 }
                 else
                 {
-                    // Only a failed review add raises an alert; a failed product update shows
-                    // none.
                     App.ShowErrorAlert("Failed to verify product. Please try again later.");
                 }
             }

@@ -17,6 +17,7 @@ namespace dalvetra
 			var bindingContext = (this.BindingContext as ProfileViewModel);
 			if (bindingContext != null)
 			{
+				bindingContext.PropertyChanged -= BindingContext_PropertyChanged;
 				bindingContext.PropertyChanged += BindingContext_PropertyChanged;
 			}
         }

@@ -527,11 +527,12 @@ namespace dalvetra
 
                 await LoadPhotoAsync(photo);
 
-                Console.WriteLine($"CapturePhotoAsync COMPLETED: {photo.FullPath}");
+                Console.WriteLine($"CapturePhotoAsync COMPLETED: {photo?.FullPath}");
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"CapturePhotoAsync THREW: {ex.Message}");
+                App.ShowErrorAlert($"Could not load the photo - {ex.Message}");
             }
         }
 
@@ -543,11 +544,12 @@ namespace dalvetra
 
                 await LoadPhotoAsync(photo, true);
 
-                Console.WriteLine($"CapturePhotoAsync COMPLETED: {photo.FullPath}");
+                Console.WriteLine($"CapturePhotoAsync COMPLETED: {photo?.FullPath}");
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"CapturePhotoAsync THREW: {ex.Message}");
+                App.ShowErrorAlert($"Could not load the photo - {ex.Message}");
             }
         }
 
@@ -566,7 +568,7 @@ namespace dalvetra
             using (var stream = await photo.OpenReadAsync())
             {
                 var bytes = new byte[stream.Length];
-                await stream.ReadAsync(bytes, 0, (int)stream.Length);
+                await stream.ReadExactlyAsync(bytes, 0, (int)stream.Length);
                 this.ImageData = bytes;
             }
 
@@ -603,13 +605,16 @@ namespace dalvetra
                     productResponse = await productsRepository.UpdateProductAsync(this.Product);
                 }
 
-                // The version record is built from Product after the add or update above, so it
-                // holds the values just saved. Its response is not checked, and only the product
-                // call's Success decides the result. If this call throws, Save returns false even
-                // though the product call already ran.
-                var productVersion = new ProductVersion(this.Product, App.CurrentUser);
+                // The version record is built from Product after a successful add or update above,
+                // so it holds the values just saved. Its response is not checked, and only the
+                // product call's Success decides the result. If this call throws, Save returns
+                // false even though the product call already ran.
+                if (productResponse.Success)
+                {
+                    var productVersion = new ProductVersion(this.Product, App.CurrentUser);
 
-                var productVersionResponse = await this.productVersionsRepository.AddProductVersionAsync(productVersion);
+                    var productVersionResponse = await this.productVersionsRepository.AddProductVersionAsync(productVersion);
+                }
 
                 response = productResponse.Success;
             }

@@ -217,6 +217,31 @@ namespace dalvetra.Tests.App
         }
 
         [Fact]
+        public void Edit_And_Confirm_OfAProductDeletedMeanwhile_StoreNoVersion_AndAlert()
+        {
+            string dir = AnaAddsOats();
+            using (var s = new AppSession(dir).Start().LogIn("ana@example.com"))
+            {
+                s.Do("tap \"Oats\"");
+                s.Do("tap \"Edit\"");
+                SetField(dir, "products", "name", "Oats", "_id", ObjectId.GenerateNewId()); // gone under its id
+                s.Do("type \"Name\" Oat flakes");
+                s.Do("tap \"Save\"");
+
+                Assert.Single(Docs(dir, "productversions"));
+            }
+            using (var s = new AppSession(dir).Start().SignUp("Ben", "ben@example.com"))
+            {
+                s.Do("tap \"Oats\"");
+                SetField(dir, "products", "name", "Oats", "_id", ObjectId.GenerateNewId());
+                s.Do("tap \"Confirm\"", "y");
+
+                Assert.Equal("Application Error - Failed to verify product. Please try again later.", s.Alert);
+                Assert.Contains("Confirm", s.Screen);
+            }
+        }
+
+        [Fact]
         public void Flag_HidesTheProductFromMembers_UntilAnAdministratorUnflagsIt()
         {
             string dir;
