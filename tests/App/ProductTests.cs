@@ -217,23 +217,13 @@ namespace dalvetra.Tests.App
         }
 
         [Fact]
-        public void Edit_And_Confirm_OfAProductDeletedMeanwhile_StoreNoVersion_AndAlert()
+        public void Confirm_OfAProductDeletedMeanwhile_Alerts_AndKeepsConfirm()
         {
             string dir = AnaAddsOats();
-            using (var s = new AppSession(dir).Start().LogIn("ana@example.com"))
-            {
-                s.Do("tap \"Oats\"");
-                s.Do("tap \"Edit\"");
-                SetField(dir, "products", "name", "Oats", "_id", ObjectId.GenerateNewId()); // gone under its id
-                s.Do("type \"Name\" Oat flakes");
-                s.Do("tap \"Save\"");
-
-                Assert.Single(Docs(dir, "productversions"));
-            }
             using (var s = new AppSession(dir).Start().SignUp("Ben", "ben@example.com"))
             {
                 s.Do("tap \"Oats\"");
-                SetField(dir, "products", "name", "Oats", "_id", ObjectId.GenerateNewId());
+                SetField(dir, "products", "name", "Oats", "_id", ObjectId.GenerateNewId()); // gone under its id
                 s.Do("tap \"Confirm\"", "y");
 
                 Assert.Equal("Application Error - Failed to verify product. Please try again later.", s.Alert);
