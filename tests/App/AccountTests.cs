@@ -12,7 +12,7 @@ using Xunit;
 
 namespace dalvetra.Tests.App
 {
-    /// <summary>Jobs 2 to 5: sign up, log in, password recovery and the flyout menu.</summary>
+    /// <summary>Sign up, log in, password recovery and the flyout menu.</summary>
     public class AccountTests
     {
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace dalvetra.Tests.App
 {
-    /// <summary>The rules under jobs 6 to 12: Save's checks, who may delete, edit and confirm, the page count.</summary>
+    /// <summary>The rules under the product jobs: Save's checks, who may delete, edit and confirm, the page count.</summary>
     public class ProductRuleTests : DataTest
     {
         private readonly IConfiguration configuration = new ConfigurationBuilder()

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace dalvetra.Tests.App
 {
-    /// <summary>Jobs 6 to 14: the product lists, add, detail, edit, delete, confirm, flag.</summary>
+    /// <summary>The product lists, add, detail, edit, delete, confirm, flag.</summary>
     public class ProductTests
     {
         private static readonly Lazy<string> photo = new Lazy<string>(() =>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace dalvetra.Tests.App
 {
-    /// <summary>Jobs 15 to 17: a profile, rating a member once, editing one's profile.</summary>
+    /// <summary>A profile, rating a member once, editing one's profile.</summary>
     public class ProfileTests
     {
         private const string Edit = "[icon E961]", Rate = "[icon E9FF]";

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace dalvetra.Tests.Data
 {
-    /// <summary>The helpers behind the stored passwords and the jobs' validation (2, 7, 17).</summary>
+    /// <summary>The helpers behind the stored passwords and the validation of sign up, products and profiles.</summary>
     public class HelpersTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace dalvetra.Tests.Data
 {
-    /// <summary>Jobs 6, 12, 13, 14 (the product lists) and 7 (brand suggestions).</summary>
+    /// <summary>The product lists (home, flagged, review, my products) and the brand suggestions.</summary>
     public class ProductSearchTests : DataTest
     {
         public ProductSearchTests(WebBackEndFixture web) : base(web) { }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace dalvetra.Tests.Data
 {
-    /// <summary>Jobs 7, 9, 10: a product with its images and versions stored, edited, deleted.</summary>
+    /// <summary>A product with its images and versions stored, edited, deleted.</summary>
     public class ProductsRepositoryTests : DataTest
     {
         public ProductsRepositoryTests(WebBackEndFixture web) : base(web) { }

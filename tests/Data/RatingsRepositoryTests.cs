@@ -4,7 +4,7 @@ using Xunit;
 
 namespace dalvetra.Tests.Data
 {
-    /// <summary>Jobs 15 and 16: rating a member once, the score the average.</summary>
+    /// <summary>Rating a member once, the score the average.</summary>
     public class RatingsRepositoryTests : DataTest
     {
         public RatingsRepositoryTests(WebBackEndFixture web) : base(web) { }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace dalvetra.Tests.Data
 {
-    /// <summary>Job 2 (sign up), job 3 (log in), job 17 (profile saved).</summary>
+    /// <summary>Sign up, log in and a saved profile.</summary>
     public class UsersRepositoryTests : DataTest
     {
         public UsersRepositoryTests(WebBackEndFixture web) : base(web) { }
