@@ -317,9 +317,9 @@ namespace dalvetra.Host
             switch (item.Target)
             {
                 case Button button:
-                    return () => ((IButtonController)button).SendClicked();
+                    return () => button.SendClicked();
                 case ImageButton imageButton:
-                    return () => ((IButtonController)imageButton).SendClicked();
+                    return () => imageButton.SendClicked();
                 case Switch toggle:
                     return () => toggle.IsToggled = !toggle.IsToggled;
                 case CheckBox check:
