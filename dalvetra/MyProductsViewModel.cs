@@ -37,7 +37,6 @@ namespace dalvetra
         {
             this.configuration = configuration;
             this.productsRepository = productsRepository;            
-            var color = Xamarin.Forms.Color.Red.ToHexString();
 
             // Opens the product editor with true as its init data.
             NewCommand = new Command(async (obj) =>

@@ -753,7 +753,6 @@ namespace dalvetra
                 Product.Image != null &&
                 Product.Image.ImageData != null)
             {
-                var imageStream = new MemoryStream(Product.Image.ImageData);
                 // The factory opens a fresh stream on each call, so the image can be read again
                 // whenever the platform reloads it. With no image data, Avatar keeps its previous
                 // value.
@@ -764,7 +763,6 @@ namespace dalvetra
                 User.ThumbnailImage != null &&
                 User.ThumbnailImage.ImageData != null)
             {
-                var imageStream = new MemoryStream(User.ThumbnailImage.ImageData);
                 UserAvatar = ImageSource.FromStream(() => new MemoryStream(User.ThumbnailImage.ImageData));
                 NoUserProfileImage = false;
             }

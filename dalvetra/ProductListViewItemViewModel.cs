@@ -74,7 +74,6 @@ namespace dalvetra
                 Product.Image != null &&
                 Product.Image.ImageData != null)
             {
-                var imageStream = new MemoryStream(Product.Image.ImageData);
                 Image = ImageSource.FromStream(() => new MemoryStream(Product.Image.ImageData));
             }
             else
@@ -87,7 +86,6 @@ namespace dalvetra
                 Product.ThumbnailImage != null &&
                 Product.ThumbnailImage.ImageData != null)
             {
-                var imageStream = new MemoryStream(Product.ThumbnailImage.ImageData);
                 Thumbnail = ImageSource.FromStream(() => new MemoryStream(Product.ThumbnailImage.ImageData));
             }
             else

@@ -613,7 +613,7 @@ namespace dalvetra
                 {
                     var productVersion = new ProductVersion(this.Product, App.CurrentUser);
 
-                    var productVersionResponse = await this.productVersionsRepository.AddProductVersionAsync(productVersion);
+                    await this.productVersionsRepository.AddProductVersionAsync(productVersion);
                 }
 
                 response = productResponse.Success;
