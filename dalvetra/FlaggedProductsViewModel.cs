@@ -89,7 +89,7 @@ namespace dalvetra
             IList<Product> some = response.Products as IList<Product>;
             int totalRecords = (response.Aggregation != null && response.Aggregation.Count > 0) ? response.Aggregation[0].Count : 0;
             // Pages round up: 45 records at PageSize 20 give 3; no aggregation gives 0.
-            TotalPages = (long)Math.Ceiling((double)totalRecords / (double)PageSize);
+            TotalPages = (long)Math.Ceiling((double)totalRecords / PageSize);
             
             return some;
         }

@@ -118,13 +118,13 @@ namespace dalvetra
                 bool isAdmin = App.CurrentUser.Role == "administrator";
                 dalvetra.Repository.Responses.ProductCollectionResponse response = await productsRepository.SearchUserProductsAsync(SearchText, App.CurrentUser.Id.ToString(), Page, PageSize, isAdmin, cancellationToken);
 
-                // A hard cast to the model list, then an "as" cast to the generic type, which
-                // gives null if the two differ.
-                IList<dalvetra.Models.Product> products = (IList<dalvetra.Models.Product>)response.Products;
+                // The model list is given the generic type by an "as" cast below, which gives
+                // null if the two differ.
+                IList<dalvetra.Models.Product> products = response.Products;
                 int totalRecords = (response.Aggregation != null && response.Aggregation.Count > 0) ? response.Aggregation[0].Count : 0;
                 // 41 records at PageSize 10 give 5 pages; a cancelled or failed search leaves
                 // TotalPages unchanged.
-                TotalPages = (long)Math.Ceiling((double)totalRecords / (double)PageSize);
+                TotalPages = (long)Math.Ceiling((double)totalRecords / PageSize);
                 some = products as IList<Product>;
             }
             catch (OperationCanceledException)
