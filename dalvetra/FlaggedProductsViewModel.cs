@@ -79,14 +79,14 @@ namespace dalvetra
             }
 
         }
-        protected override async System.Threading.Tasks.Task<IList<Product>> GetSomeListItems<Product>(CancellationToken cancellationToken = default(CancellationToken))
+        protected override async System.Threading.Tasks.Task<IList<T>> GetSomeListItems<T>(CancellationToken cancellationToken = default(CancellationToken))
         {
             // Admin is decided by the exact role string and passed to the repository.
             bool isAdmin = App.CurrentUser.Role == "administrator";
             ProductCollectionResponse response = await productsRepository.SearchFlaggedProductsAsync(SearchText, Page, PageSize, isAdmin, cancellationToken);
 
-            // An "as" cast: a mismatched Product type gives null, not an exception.
-            IList<Product> some = response.Products as IList<Product>;
+            // An "as" cast: a type argument other than Product gives null, not an exception.
+            IList<T> some = response.Products as IList<T>;
             int totalRecords = (response.Aggregation != null && response.Aggregation.Count > 0) ? response.Aggregation[0].Count : 0;
             // Pages round up: 45 records at PageSize 20 give 3; no aggregation gives 0.
             TotalPages = (long)Math.Ceiling((double)totalRecords / PageSize);

@@ -108,10 +108,10 @@ namespace dalvetra
         /// <summary>
         /// Failures inside return an empty list: cancellation quietly, other errors after an alert.
         /// </summary>
-        protected override async System.Threading.Tasks.Task<IList<Product>> GetSomeListItems<Product>
+        protected override async System.Threading.Tasks.Task<IList<T>> GetSomeListItems<T>
         (CancellationToken cancellationToken = default(CancellationToken))
         {
-        	IList<Product> some;
+        	IList<T> some;
             try
             {
 
@@ -125,16 +125,16 @@ namespace dalvetra
                 // 41 records at PageSize 10 give 5 pages; a cancelled or failed search leaves
                 // TotalPages unchanged.
                 TotalPages = (long)Math.Ceiling((double)totalRecords / PageSize);
-                some = products as IList<Product>;
+                some = products as IList<T>;
             }
             catch (OperationCanceledException)
             {
-                some = new List<Product>();
+                some = new List<T>();
             }
             catch (Exception ex)
             {
                 App.ShowErrorAlert("Error searching. Please try again later. - " + ex.Message);
-                some = new List<Product>();
+                some = new List<T>();
             }
             return some;
         }

@@ -86,10 +86,10 @@ namespace dalvetra
         }
 
         /// <summary>
-        /// The type parameter named Product hides the model type inside this method, which is why
-        /// the model is fully qualified below and the list is returned through an as cast.
+        /// The model list is returned through an as cast, because the type parameter T is not
+        /// known to be the model type here.
         /// </summary>
-        protected async override Task<IList<Product>> GetSomeListItems<Product>(CancellationToken cancellationToken = default(CancellationToken))
+        protected async override Task<IList<T>> GetSomeListItems<T>(CancellationToken cancellationToken = default(CancellationToken))
         {
 
             // Exact, case-sensitive match; any other spelling is treated as a non-admin.
@@ -111,7 +111,7 @@ namespace dalvetra
             TotalPages = (long)Math.Ceiling(count / (double)PageSize);
 
             // The as cast yields null unless the type argument is the model Product.
-            return list as IList<Product>;
+            return list as IList<T>;
         }
 
     }
