@@ -205,8 +205,8 @@ namespace dalvetra
                 if (confirm)
                 {
                     // Same rule as flagging: pop only after the unflag update succeeds.
-                    var flagged = await UnFlagProduct();
-                    if (flagged)
+                    var unflagged = await UnFlagProduct();
+                    if (unflagged)
                     {
                         await CoreMethods.PopPageModel(animate: true);
                     }
