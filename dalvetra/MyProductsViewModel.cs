@@ -37,7 +37,6 @@ namespace dalvetra
         {
             this.configuration = configuration;
             this.productsRepository = productsRepository;            
-            var color = Xamarin.Forms.Color.Red.ToHexString();
 
             // Opens the product editor with true as its init data.
             NewCommand = new Command(async (obj) =>
@@ -109,33 +108,33 @@ namespace dalvetra
         /// <summary>
         /// Failures inside return an empty list: cancellation quietly, other errors after an alert.
         /// </summary>
-        protected override async System.Threading.Tasks.Task<IList<Product>> GetSomeListItems<Product>
+        protected override async System.Threading.Tasks.Task<IList<T>> GetSomeListItems<T>
         (CancellationToken cancellationToken = default(CancellationToken))
         {
-        	IList<Product> some;
+        	IList<T> some;
             try
             {
 
                 bool isAdmin = App.CurrentUser.Role == "administrator";
                 dalvetra.Repository.Responses.ProductCollectionResponse response = await productsRepository.SearchUserProductsAsync(SearchText, App.CurrentUser.Id.ToString(), Page, PageSize, isAdmin, cancellationToken);
 
-                // A hard cast to the model list, then an "as" cast to the generic type, which
-                // gives null if the two differ.
-                IList<dalvetra.Models.Product> products = (IList<dalvetra.Models.Product>)response.Products;
+                // The model list is given the generic type by an "as" cast below, which gives
+                // null if the two differ.
+                IList<dalvetra.Models.Product> products = response.Products;
                 int totalRecords = (response.Aggregation != null && response.Aggregation.Count > 0) ? response.Aggregation[0].Count : 0;
                 // 41 records at PageSize 10 give 5 pages; a cancelled or failed search leaves
                 // TotalPages unchanged.
-                TotalPages = (long)Math.Ceiling((double)totalRecords / (double)PageSize);
-                some = products as IList<Product>;
+                TotalPages = (long)Math.Ceiling((double)totalRecords / PageSize);
+                some = products as IList<T>;
             }
             catch (OperationCanceledException)
             {
-                some = new List<Product>();
+                some = new List<T>();
             }
             catch (Exception ex)
             {
                 App.ShowErrorAlert("Error searching. Please try again later. - " + ex.Message);
-                some = new List<Product>();
+                some = new List<T>();
             }
             return some;
         }
