@@ -90,7 +90,7 @@ namespace dalvetra.Repository
                     new BsonElement("createdBy", raterId)
                 };
 
-                return Convert.ToBoolean(await ratingsCollection.FindOneAsync(ratingExistsQuery) != null);
+                return await ratingsCollection.FindOneAsync(ratingExistsQuery) != null;
             }
             catch (Exception exception)
             {
