@@ -89,9 +89,7 @@ namespace dalvetra.Repository
                 // yields null.
                 ObjectId imageId = new ObjectId(id);
                 BsonDocument filter = new BsonDocument("_id", imageId);
-                var image = await this.imagesCollection.FindOneAsync(filter);
-
-                return image;
+                return await this.imagesCollection.FindOneAsync(filter);
             }
             catch (Exception ex)
             {
