@@ -144,10 +144,9 @@ namespace dalvetra.Repository
                 if (configuration != null && product.Image != null && product.Image.ImageData != null && product.Image.ImageData.Length > 0)
                 {
                     // Check if Image already exists and if only the other data changed.
-                    bool isImageExistsResponse = await imageRepository.GetImageExists(product.Image.Id.ToString());
                     // An image id that already exists means only other fields changed, so no new
                     // image documents are created.
-                    if (!isImageExistsResponse)
+                    if (!await imageRepository.GetImageExists(product.Image.Id.ToString()))
                     {
                         ImageResponse response = await imageRepository.AddImageAsync(product.Image, cancellationToken);
 
@@ -203,8 +202,6 @@ namespace dalvetra.Repository
 
                 var update = new BsonDocument("$set", new BsonDocument(dictionary));
 
-                string productJson = update.ToJson();
-
                 // The filter matches on _id only, so an id with no stored document updates
                 // nothing; the existence check above returns early in that case.
                 await productsCollection.UpdateOneAsync(filter, update);
@@ -227,8 +224,6 @@ namespace dalvetra.Repository
         {
             try
             {
-                var filter = new BsonDocument("_id", product.Id);
-
                 // Call Delete Product Image Realm Function to Delete Product Data and Image Data
                 var response = await realmApp.CurrentUser.Functions.CallAsync("deleteProduct", product.Id);
             }
