@@ -1101,32 +1101,32 @@ namespace dalvetra.Repository
         {
             BsonArray orSearchList = new BsonArray();
             string name = "name";
-            BsonDocument searchStringBsonDocument = new BsonDocument();
-            searchStringBsonDocument.Add("$regex", search);
-            searchStringBsonDocument.Add("$options", "i");
+            BsonDocument nameRegex = new BsonDocument();
+            nameRegex.Add("$regex", search);
+            nameRegex.Add("$options", "i");
 
 
-            orSearchList.Add(new BsonDocument(name, searchStringBsonDocument));
+            orSearchList.Add(new BsonDocument(name, nameRegex));
 
             string brand = "brand";
-            BsonDocument searchStringBsonDocument2 = new BsonDocument();
-            searchStringBsonDocument2.Add("$regex", search);
-            searchStringBsonDocument2.Add("$options", "i");
-            orSearchList.Add(new BsonDocument(brand, searchStringBsonDocument2));
+            BsonDocument brandRegex = new BsonDocument();
+            brandRegex.Add("$regex", search);
+            brandRegex.Add("$options", "i");
+            orSearchList.Add(new BsonDocument(brand, brandRegex));
 
             string description = "description";
 
-            BsonDocument searchStringBsonDocument1 = new BsonDocument();
-            searchStringBsonDocument1.Add("$regex", search);
-            searchStringBsonDocument1.Add("$options", "i");
-            orSearchList.Add(new BsonDocument(description, searchStringBsonDocument1));
+            BsonDocument descriptionRegex = new BsonDocument();
+            descriptionRegex.Add("$regex", search);
+            descriptionRegex.Add("$options", "i");
+            orSearchList.Add(new BsonDocument(description, descriptionRegex));
 
             string notes = "notes";
 
-            BsonDocument searchStringBsonDocument3 = new BsonDocument();
-            searchStringBsonDocument3.Add("$regex", search);
-            searchStringBsonDocument3.Add("$options", "i");
-            orSearchList.Add(new BsonDocument(notes, searchStringBsonDocument3));
+            BsonDocument notesRegex = new BsonDocument();
+            notesRegex.Add("$regex", search);
+            notesRegex.Add("$options", "i");
+            orSearchList.Add(new BsonDocument(notes, notesRegex));
 
             return orSearchList;
         }
