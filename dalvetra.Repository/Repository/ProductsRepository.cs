@@ -144,10 +144,9 @@ namespace dalvetra.Repository
                 if (configuration != null && product.Image != null && product.Image.ImageData != null && product.Image.ImageData.Length > 0)
                 {
                     // Check if Image already exists and if only the other data changed.
-                    bool isImageExistsResponse = await imageRepository.GetImageExists(product.Image.Id.ToString());
                     // An image id that already exists means only other fields changed, so no new
                     // image documents are created.
-                    if (!isImageExistsResponse)
+                    if (!await imageRepository.GetImageExists(product.Image.Id.ToString()))
                     {
                         ImageResponse response = await imageRepository.AddImageAsync(product.Image, cancellationToken);
 
@@ -203,8 +202,6 @@ namespace dalvetra.Repository
 
                 var update = new BsonDocument("$set", new BsonDocument(dictionary));
 
-                string productJson = update.ToJson();
-
                 // The filter matches on _id only, so an id with no stored document updates
                 // nothing; the existence check above returns early in that case.
                 await productsCollection.UpdateOneAsync(filter, update);
@@ -227,8 +224,6 @@ namespace dalvetra.Repository
         {
             try
             {
-                var filter = new BsonDocument("_id", product.Id);
-
                 // Call Delete Product Image Realm Function to Delete Product Data and Image Data
                 var response = await realmApp.CurrentUser.Functions.CallAsync("deleteProduct", product.Id);
             }
@@ -1106,32 +1101,32 @@ namespace dalvetra.Repository
         {
             BsonArray orSearchList = new BsonArray();
             string name = "name";
-            BsonDocument searchStringBsonDocument = new BsonDocument();
-            searchStringBsonDocument.Add("$regex", search);
-            searchStringBsonDocument.Add("$options", "i");
+            BsonDocument nameRegex = new BsonDocument();
+            nameRegex.Add("$regex", search);
+            nameRegex.Add("$options", "i");
 
 
-            orSearchList.Add(new BsonDocument(name, searchStringBsonDocument));
+            orSearchList.Add(new BsonDocument(name, nameRegex));
 
             string brand = "brand";
-            BsonDocument searchStringBsonDocument2 = new BsonDocument();
-            searchStringBsonDocument2.Add("$regex", search);
-            searchStringBsonDocument2.Add("$options", "i");
-            orSearchList.Add(new BsonDocument(brand, searchStringBsonDocument2));
+            BsonDocument brandRegex = new BsonDocument();
+            brandRegex.Add("$regex", search);
+            brandRegex.Add("$options", "i");
+            orSearchList.Add(new BsonDocument(brand, brandRegex));
 
             string description = "description";
 
-            BsonDocument searchStringBsonDocument1 = new BsonDocument();
-            searchStringBsonDocument1.Add("$regex", search);
-            searchStringBsonDocument1.Add("$options", "i");
-            orSearchList.Add(new BsonDocument(description, searchStringBsonDocument1));
+            BsonDocument descriptionRegex = new BsonDocument();
+            descriptionRegex.Add("$regex", search);
+            descriptionRegex.Add("$options", "i");
+            orSearchList.Add(new BsonDocument(description, descriptionRegex));
 
             string notes = "notes";
 
-            BsonDocument searchStringBsonDocument3 = new BsonDocument();
-            searchStringBsonDocument3.Add("$regex", search);
-            searchStringBsonDocument3.Add("$options", "i");
-            orSearchList.Add(new BsonDocument(notes, searchStringBsonDocument3));
+            BsonDocument notesRegex = new BsonDocument();
+            notesRegex.Add("$regex", search);
+            notesRegex.Add("$options", "i");
+            orSearchList.Add(new BsonDocument(notes, notesRegex));
 
             return orSearchList;
         }
