@@ -73,12 +73,12 @@ namespace dalvetra
         }
         #endregion
 
-        UsersRepository userRepostitory;
+        UsersRepository userRepository;
 
         public LoginViewModel(UsersRepository userRepository)
         {
 
-            this.userRepostitory = userRepository;
+            this.userRepository = userRepository;
 
             SignupCommand = new Command(async obj =>
             {
@@ -164,7 +164,7 @@ namespace dalvetra
 
             try
             {
-                UserResponse userResponse = await userRepostitory.LoginUserAsync(UserName.Trim().ToLower(), Password);
+                UserResponse userResponse = await userRepository.LoginUserAsync(UserName.Trim().ToLower(), Password);
 
                 if (userResponse.Success)
                 {
@@ -176,7 +176,7 @@ namespace dalvetra
 
                     if (App.CurrentUser.Location != null)
                     {
-                        await userRepostitory.UpdateUserAsync(App.CurrentUser);
+                        await userRepository.UpdateUserAsync(App.CurrentUser);
                     }
 
                     // The result is ignored, so failing to store the credentials does not fail the

@@ -17,7 +17,7 @@ namespace dalvetra
     public class MainMenuViewModel : FreshBasePageModel
     {
         private List<MenuEntry> _mainMenuEntries;
-        private UsersRepository usersRepostiory;
+        private UsersRepository usersRepository;
         private IConfiguration configuration;
         public List<MenuEntry> MainMenuEntries
         {
@@ -36,7 +36,7 @@ namespace dalvetra
 
         public MainMenuViewModel(UsersRepository usersRepository, IConfiguration configuration)
         {
-            usersRepostiory = usersRepository;
+            this.usersRepository = usersRepository;
             this.configuration = configuration;
         }
 

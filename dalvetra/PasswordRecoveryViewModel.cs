@@ -70,7 +70,7 @@ namespace dalvetra
             {
                 // The page closes only when the request did not throw. A failure keeps the page
                 // open so the user can retry.
-                bool reset = await ResetPassord();
+                bool reset = await ResetPassword();
                 if (reset)
                 {
                     await CoreMethods.PopPageModel(true, true);
@@ -101,7 +101,7 @@ namespace dalvetra
         /// Success means only that the repository call did not throw, since no result is inspected.
         /// Email is passed as is, even when null or empty.
         /// </summary>
-        private async Task<bool> ResetPassord()
+        private async Task<bool> ResetPassword()
         {
             bool response = false;
             App.ShowLoading();
