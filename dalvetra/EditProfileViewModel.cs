@@ -473,8 +473,7 @@ namespace dalvetra
         {
             base.ViewIsAppearing(sender, e);
 
-            User user = await usersRepository.GetUserByIdAsync(UserId);
-            User = user;
+            User = await usersRepository.GetUserByIdAsync(UserId);
 
             // A missing user becomes an empty User so the reads below do not throw on null.
             if (User == null)

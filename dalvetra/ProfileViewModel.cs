@@ -333,8 +333,7 @@ namespace dalvetra
             try
             {
                 App.ShowLoading();
-                User user = await usersRepository.GetUserByIdAsync(UserId);
-                User = user;
+                User = await usersRepository.GetUserByIdAsync(UserId);
 
                 // A missing user becomes an empty User so the reads below do not throw; an alert
                 // is shown.
