@@ -488,7 +488,6 @@ namespace dalvetra
             
             if (User != null && User.Image != null && User.Image.ImageData != null)
             {
-                var stream = new MemoryStream(User.Image.ImageData);
                 // The factory creates a new stream on each call, so every load reads the bytes
                 // from the start.
                 Avatar = ImageSource.FromStream(() => new MemoryStream(User.Image.ImageData));

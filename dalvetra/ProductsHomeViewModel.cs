@@ -44,7 +44,6 @@ namespace dalvetra
 			this.configuration = configuration;
             this.productsRepository = productsRepository;
 
-            Color.Red.ToHexString();
             NewCommand = new Command(async (obj) =>
             {
                 // Passes true as init data, whereas EditCommand on the detail page passes a
